@@ -29,7 +29,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
             // If no handler is attached the event is null and this throws NullReferenceException,
             // which the wrapper retries and then rethrows. With several handlers, only the last
             // one's result is returned.
-            return (bool)this.licenceReg(pass, name, value, key, selectKey);
+            return this.licenceReg(pass, name, value, key, selectKey);
         }
         #endregion
         #region "ライセンス参照メソッド"
@@ -38,7 +38,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
         public bool ReadKey(string pass, string name, string key, ref string value, bool selectKey)
         {
             // The value set by the handler flows back to the caller through ref.
-            return (bool)this.licenceRead(pass, name, key, ref value, selectKey);
+            return this.licenceRead(pass, name, key, ref value, selectKey);
         }
         #endregion
         #region "ライセンス削除メソッド"
@@ -46,7 +46,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
         public event DeleteHandler licenceDelete;
         public bool DeleteKey(string pass, string name, bool selectKey)
         {
-            return (bool)this.licenceDelete(pass, name, selectKey);
+            return this.licenceDelete(pass, name, selectKey);
         }
         #endregion
         #region "ライセンス削除メソッド(一括)"
@@ -54,7 +54,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
         public event DeleteAllHandler licenceDeleteAll;
         public bool DeleteKeyAll(string passC, string passM, string passI, string keyI, string passB)
         {
-            return (bool)this.licenceDeleteAll(passC, passM, passI, keyI, passB);
+            return this.licenceDeleteAll(passC, passM, passI, keyI, passB);
         }
         #endregion
         #region "Data共有エリアのトータルサイズ取得メソッド"
@@ -62,7 +62,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
         public event GetTotalMemoryHandler getTotalMemory;
         public long GetTotalMemory()
         {
-            return (long)this.getTotalMemory();
+            return this.getTotalMemory();
         }
         #endregion
         #region "ASR500判定メソッド"
@@ -70,7 +70,7 @@ namespace Lorvolin.Bus.Asx.Logic.LicenceRemoteObject
         public event IsUseASR500Handler isUseASR500;
         public bool IsUseASR500()
         {
-            return (bool)this.isUseASR500();
+            return this.isUseASR500();
         }
         #endregion
         #region "アラーム記憶更新メソッド"
